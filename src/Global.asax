@@ -1,0 +1,1 @@
+<%@ Application Inherits="WebAppAdlibData.Global" Language="C#" %>
