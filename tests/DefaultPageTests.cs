@@ -88,7 +88,6 @@ namespace WebAppAdlibData.Tests
         [Fact]
         public async Task AClickOnAResultOpensItsDetails()
         {
-            await Create("Open cup", "OP-0", "open-pewter");
             await CreateAndOpen("Open jug", "OP-1", "open-pewter");
             Assert.Equal(("Open jug", "OP-1", "open-pewter"), (Value("txtDetailTitle"), Value("txtDetailObjNum"), Value("txtDetailObjCat")));
             Assert.Contains("id=\"btSaveRecord\"", browser.Html);

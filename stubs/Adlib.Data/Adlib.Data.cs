@@ -23,9 +23,10 @@ namespace Adlib.Data
 
         internal List<Dictionary<string, string>> Records(string database)
         {
+            string key = url + " " + database;
             List<Dictionary<string, string>> records;
-            if (!databases.TryGetValue(url + " " + database, out records))
-                databases[url + " " + database] = records = new List<Dictionary<string, string>>();
+            if (!databases.TryGetValue(key, out records))
+                databases[key] = records = new List<Dictionary<string, string>>();
             return records;
         }
 
