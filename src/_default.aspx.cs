@@ -76,11 +76,11 @@ namespace WebAppAdlibData
 
             //Get cirteria from boxes
             if (txtSearchTitle.Value != "")
-                currSearchStat.Append("title='" + txtSearchTitle.Value + "' AND ");
+                currSearchStat.Append("title='" + txtSearchTitle.Value.Replace("'", "''") + "' AND ");
             if (txtSearchObjNum.Value != "")
-                currSearchStat.Append("object_number='" + txtSearchObjNum.Value + "' AND ");
+                currSearchStat.Append("object_number='" + txtSearchObjNum.Value.Replace("'", "''") + "' AND ");
             if (txtSearchObjCat.Value != "")
-                currSearchStat.Append("object_category='" + txtSearchObjCat.Value + "' AND ");
+                currSearchStat.Append("object_category='" + txtSearchObjCat.Value.Replace("'", "''") + "' AND ");
 
 
             if (currSearchStat.ToString().Length > 0)
@@ -205,7 +205,7 @@ namespace WebAppAdlibData
             catch (Exception ex)
             { ShowMessage(ex.Message); }
 
-            if (record.Hits == 1)
+            if (record != null && record.Hits == 1)
             {
                 resultsBox.Visible = detailsBox.Visible = btCreateRecord.Visible = btSaveRecord.Visible = btDeleteRecord.Visible = false;
                 ShowMessage("Record deleted sucessfully");
@@ -233,7 +233,7 @@ namespace WebAppAdlibData
             catch (Exception ex)
             { ShowMessage(ex.Message); }
 
-            if (record.Hits == 1)
+            if (record != null && record.Hits == 1)
             {
                 ShowMessage("Record saved sucessfully");
                 detailsBox.Visible = btCreateRecord.Visible = btCreateRecord.Visible = btSaveRecord.Visible = btDeleteRecord.Visible = false;
@@ -258,7 +258,7 @@ namespace WebAppAdlibData
             catch (Exception ex)
             { ShowMessage(ex.Message); }
 
-            if (record.Hits == 1)
+            if (record != null && record.Hits == 1)
             {
                 ShowMessage("Record saved sucessfully");
                 detailsBox.Visible = btCreateRecord.Visible = btCreateRecord.Visible = btSaveRecord.Visible = btDeleteRecord.Visible = false;

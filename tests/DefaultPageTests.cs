@@ -59,6 +59,9 @@ namespace WebAppAdlibData.Tests
             Assert.Equal(new[] { "SE-1 Search bowl", "SE-2 Search cup" }, Rows().Select(r => r.Groups[2].Value + " " + r.Groups[3].Value));
             await Search(objNum: "SE-2", objCat: "search-glass");
             Assert.Equal(new[] { "SE-2" }, ObjNums());
+            await Create("Search Tom's mug", "SE-3", "search-tin");
+            await Search(title: "Search Tom's mug");
+            Assert.Equal(new[] { "SE-3" }, ObjNums());
 
             await Search();
             Assert.Equal("No criteria introduced.", Text("message"));

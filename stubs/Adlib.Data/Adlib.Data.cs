@@ -52,12 +52,12 @@ namespace Adlib.Data
         public int StartFrom { get; set; }
         public int Hits { get; private set; }
 
-        //statement: terms joined by AND, each field='value' (equal, ignoring case) or ALL
+        //statement: terms joined by AND, each field='value' (equal, ignoring case; a quote in the value is doubled) or ALL
         public void Search(string statement)
         {
-            MatchCollection terms = Regex.Matches(statement, @"(\w+)='([^']*)'");
+            MatchCollection terms = Regex.Matches(statement, @"(\w+)='((?:[^']|'')*)'");
             List<Dictionary<string, string>> found = records.Where(r => terms.Cast<Match>().All(t =>
-                string.Equals(AdlibConnection.Field(r, t.Groups[1].Value), t.Groups[2].Value, StringComparison.OrdinalIgnoreCase))).ToList();
+                string.Equals(AdlibConnection.Field(r, t.Groups[1].Value), t.Groups[2].Value.Replace("''", "'"), StringComparison.OrdinalIgnoreCase))).ToList();
             Hits = found.Count;
 
             XmlNode recordList = AppendChild(CreateElement("adlibXML")).AppendChild(CreateElement("recordList"));
